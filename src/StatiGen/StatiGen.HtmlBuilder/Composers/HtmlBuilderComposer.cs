@@ -1,6 +1,8 @@
 using Microsoft.Extensions.DependencyInjection;
 using StatiGen.Core.Components;
 using StatiGen.Core.Extensions;
+using StatiGen.Core.Services;
+using StatiGen.Core.Store;
 using StatiGen.HtmlBuilder.Transformers;
 using Umbraco.Cms.Core.Composing;
 using Umbraco.Cms.Core.DependencyInjection;
@@ -19,5 +21,8 @@ public class HtmlBuilderComposer : IComposer
         builder.StatiGenTransformers().Append<HostNameTransformer>();
         
         builder.Services.AddHttpClient();
+        builder.Services.AddSingleton<IStore, FileSystemStore>();
+        builder.Services.AddSingleton<IBuildLogService, BuildLogService>();
+        builder.Services.AddSingleton<IPerformanceLoggingService, PerformanceLoggingService>();
     }
 }
