@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using StatiGen.Core.Builders;
 using StatiGen.Core.Models.Builder;
 using StatiGen.Core.Models.Data;
+using StatiGen.Core.Store;
 using Umbraco.Cms.Core.Composing;
 using Umbraco.Cms.Core.DependencyInjection;
 using Umbraco.Cms.Core.Models;
@@ -55,7 +56,7 @@ foreach (var statiGenBuilder in app.Services.GetRequiredService<BuilderCollectio
     }
 }
 
-Console.WriteLine($"Build {build.Id}: {Path.Combine(app.Environment.ContentRootPath, "App_Data", "StatiGen", build.Id.ToString())}");
+Console.WriteLine($"Build {build.Id}: {app.Services.GetRequiredService<IStore>().GetBuildPath(build, string.Empty)}");
 await app.StopAsync();
 
 static void Print(string job, BuildResponse response) => Console.WriteLine($"{job}: {response.Result} {response.Message}");

@@ -16,6 +16,7 @@ public class UmbracoContextFactory : IUmbracoContextFactory
         _umbracoContext = new UmbracoContext(new DomainCache(domains));
     }
 
+    // Not the root reference: disposing it leaves the context and the (absent) context accessor alone.
     public UmbracoContextReference EnsureUmbracoContext() => new(_umbracoContext, false, null!);
 }
 
