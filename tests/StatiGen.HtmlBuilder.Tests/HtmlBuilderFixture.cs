@@ -31,6 +31,7 @@ public class HtmlBuilderFixture : IAsyncLifetime
     {
         Write("wwwroot/index.html", "<img src=\"/media/abc12/photo.png?width=300&amp;height=200\"><a href=\"http://example.com/about/\">About</a>");
         Write("wwwroot/media/abc12/photo.png", "photo");
+        Write("wwwroot/broken/index.html", "<img src=\"/media/abc12/missing.png\">");
         Write("wwwroot/css/site.css", "body {}");
         Write("wwwroot/robots.txt", "User-agent: *");
 
@@ -42,7 +43,7 @@ public class HtmlBuilderFixture : IAsyncLifetime
         umbracoBuilder.AddComposers();
         builder.Services.AddSingleton<IPublishedUrlProvider>(new PublishedUrlProvider(new Dictionary<int, string>
         {
-            { 1, "/" }, { 2, "/missing/" }, { 3, "/../../outside/" }, { 4, "/old-page/" },
+            { 1, "/" }, { 2, "/missing/" }, { 3, "/../../outside/" }, { 4, "/old-page/" }, { 5, "/broken/" },
         }));
         builder.Services.AddSingleton<IUmbracoContextFactory>(new UmbracoContextFactory(new[]
         {

@@ -59,6 +59,18 @@ public class HtmlBuilderTests : IClassFixture<HtmlBuilderFixture>
     }
 
     [Fact]
+    public void BuildPage_MediaNotServed_FailsWithoutSavingThePage()
+    {
+        var build = new Build { Id = 7 };
+
+        var response = _builder.BuildPage(build, _fixture.Site(), _fixture.Content(5));
+
+        Assert.False(response.Result);
+        Assert.Equal("Was not able to download media successfully.", response.Message);
+        Assert.False(File.Exists(_fixture.BuildFile(build, "broken/index.html")));
+    }
+
+    [Fact]
     public void BuildPage_RouteOutOfBuild_IsRefused()
     {
         var response = _builder.BuildPage(new Build { Id = 4 }, _fixture.Site(), _fixture.Content(3));

@@ -449,6 +449,8 @@ public class Builder : IBuilder
             catch (Exception ex)
             {
                 _buildLogService.Error(build.Id, "Processing Media for " + mediaUrl["url"] + ", " + ex.Message, nodeId);
+                buildResponse.Result = false;
+                buildResponse.Message = "Processing Media for " + mediaUrl["url"] + ", " + ex.Message;
             }
         }
         
