@@ -102,15 +102,13 @@ public class Builder : IBuilder
         _buildLogService.Information(buildId, "Downloading HTML from: " + sourcePageUrl, content.Id);
         try
         {
-            var stringContent = string.Empty;
             var downloadTask = DownloadContents(buildId, sourcePageUrl);
             downloadTask.Wait();
 
             _buildLogService.Information(buildId, "HTML file downloaded", content.Id);
 
             _performanceLoggingService.Log<Builder>($"Download Complete | attempt: {attempt}");
-            var bytesContent = downloadTask.Result;
-            stringContent = Encoding.UTF8.GetString(bytesContent);
+            var stringContent = Encoding.UTF8.GetString(downloadTask.Result);
             var urlMatches = GetMediaUrls(stringContent, sourcePageUriAuthority, "media", buildId, content.Id);
             
             _buildLogService.Information(buildId, "Processing media on page", content.Id);
